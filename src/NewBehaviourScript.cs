@@ -110,10 +110,34 @@ public class NewBehaviourScript : MonoBehaviour
         serialPort_ = new SerialPort(portName, baudRate, Parity.None, 8, StopBits.One);
         serialPort_.Open();
         isRunning_ = true;
+        thread_ = new Thread(Read);
+        thread_.IsBackground = true;
+        thread_.Start();
+    }
+    private void Read()
+    {
+        while (isRunning_)
+        {
+            // Read failures are only logged, as write failures are.
+            try
+            {
+                message_ = serialPort_.ReadLine();
+                isNewMessageReceived_ = true;
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning(e.Message);
+            }
+        }
     }
     // Update is called once per frame
     void Update()
     {
+        if (isNewMessageReceived_)
+        {
+            OnDataReceived?.Invoke(message_);
+            isNewMessageReceived_ = false;
+        }
         float distanceL = Vector3.Distance(transform.position, cubeL.transform.position);
         float distanceR = Vector3.Distance(transform.position, cubeR.transform.position);
 
@@ -124,7 +148,7 @@ public class NewBehaviourScript : MonoBehaviour
             // Triggerを引いたとき
             if (!writed_)
             {
-                Write("2510");
+                Write(commtext);
                 writed_ = true;
             }
         }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Numerics;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -50,6 +51,17 @@ sealed class Host
             process.StandardInput.WriteLine(command);
         }
         process.StandardInput.Flush();
+    }
+
+    /// <summary>Sends the command until the host has printed the text, for at most five seconds.</summary>
+    public bool WaitFor(string text, string command)
+    {
+        for (int tries = 0; tries < 100 && !Output.Contains(text); tries++)
+        {
+            Send(command);
+            Thread.Sleep(50);
+        }
+        return Output.Contains(text);
     }
 
     /// <summary>Ends the input and returns all that the host printed once it has stopped.</summary>
