@@ -98,7 +98,7 @@ public class cartmove : MonoBehaviour
     int i, stage;
     float fps_timeSum, bestTime;
     string result;
-    string path = Application.dataPath + "\\score.csv";
+    string path;
     Vector3 camera_roofPos, camera_openingPos;
     Vector3 direction_roof2;
     int helpclose;
@@ -128,6 +128,7 @@ public class cartmove : MonoBehaviour
         // Reassigns the toggle from the object's children. The Toggle may sit below the assigned
         // object.
         ToggleSound = ToggleSound.GetComponentInChildren<Toggle>();
+        path = Application.dataPath + "\\score.csv";
         sound_on = 0;
         audioSuzume.SetActive(false);
         SEC_disp.text = trial_sec.ToString("F1") + "sec";

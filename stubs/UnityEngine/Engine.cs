@@ -31,6 +31,9 @@ namespace UnityEngine
         static readonly List<GameObject> all = new List<GameObject>();
         readonly List<Component> components = new List<Component>();
 
+        /// <summary>True while AddComponent runs a component's constructor and field initializers.</summary>
+        internal static bool constructing;
+
         public GameObject(string name)
         {
             this.name = name;
@@ -46,7 +49,9 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            constructing = true;
             var component = (Component)Activator.CreateInstance(type);
+            constructing = false;
             component.gameObject = this;
             components.Add(component);
             return component;
@@ -153,7 +158,10 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string dataPath => AppContext.BaseDirectory;
+        /// <summary>As in the engine, it can't be read while a component is being made.</summary>
+        public static string dataPath => GameObject.constructing
+            ? throw new InvalidOperationException("dataPath can't be read while a component is being made; read it in Awake or Start.")
+            : AppContext.BaseDirectory;
 
         /// <summary>Raised by Quit; the host stops on it.</summary>
         public static event Action quitting;
