@@ -1,6 +1,6 @@
 // The example host: it does the Unity engine's part for the two scenes. It builds a scene's objects
 // under the names the scripts use, wires their fields, calls Start and Update each frame and carries
-// out the commands read from standard input (README.md lists them).
+// out the commands read from standard input (README.md lists them), then calls OnDestroy.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -51,6 +51,7 @@ static class Program
                 Console.Error.WriteLine(line + ": " + e.Message);
             }
         }
+        Call(AnyMember, "OnDestroy");
         return 0;
     }
 

@@ -130,6 +130,11 @@ public class NewBehaviourScript : MonoBehaviour
             }
         }
     }
+    private void OnDestroy()
+    {
+        isRunning_ = false;
+        serialPort_?.Close();
+    }
     // Update is called once per frame
     void Update()
     {
@@ -255,9 +260,9 @@ public class NewBehaviourScript : MonoBehaviour
 
         targetRotation.z = theta1;
 
-        // The second sprocket gets the same z angle as this object.
+        // The second sprocket turns with the chain at its own angle, theta2.
         targetRotation = sprocket2.transform.eulerAngles;
-        targetRotation.z = theta1;
+        targetRotation.z = theta2;
 
         sprocket2.transform.eulerAngles = targetRotation;
     }

@@ -4,13 +4,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Numerics;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 using static Host;
 
 public class ChainTests
 {
-    const float r1 = 22.905001f / 1000f;
+    const float r1 = 22.905001f / 1000f, r2 = 60.7f / 1000f;
 
     /// <summary>stubs/serial-device.sh on a pseudo-terminal of its own.</summary>
     sealed class Device
@@ -56,10 +57,13 @@ public class ChainTests
     [Fact]
     public void TheDriveTurnsWithTheChainAndEachLinkLiesOnTheLoopPointingAtItsNeighbour()
     {
-        string output = Run(new Device(), "run 1", "show sprocket1", "show rp-315 - 20240416", "show CHE35-U_c1_3", "show CHE35-U_c2_4");
+        string output = Run(new Device(), "run 0.5", "show rp-315 - 20240416", "run 0.5", "show sprocket1", "show rp-315 - 20240416",
+            "show CHE35-U_c1_3", "show CHE35-U_c2_4");
         float drive = Part(Shown(output, "sprocket1")[0], "euler").Z;
         Assert.Equal(180 / Math.PI * 0.1 / r1 % 360, drive, 0.1);
-        Assert.Equal(drive, Part(Shown(output, "rp-315 - 20240416")[0], "euler").Z, 0.01);
+        // The second sprocket turns 0.05 m of chain over its own radius, the other way round in z.
+        float[] second = Shown(output, "rp-315 - 20240416").Select(line => Part(line, "euler").Z).ToArray();
+        Assert.Equal((second[0] - 180 / MathF.PI * 0.05f / r2 + 360) % 360, second[1], 0.05);
         // Link 6 of the loop (c1_3) is on the drive's arc; link 7 (c2_4) is its neighbour.
         Vector3 link = Part(Shown(output, "CHE35-U_c1_3")[0], "position"), next = Part(Shown(output, "CHE35-U_c2_4")[0], "position");
         Assert.Equal(r1, new Vector2(link.X, link.Y).Length(), 0.0002);
@@ -76,6 +80,22 @@ public class ChainTests
         Assert.Equal("2510", device.Written());
         string[] drive = Shown(output, "sprocket1");
         Assert.Equal(drive[0], drive[1]);
+    }
+
+    [Fact]
+    public void DestroyingTheDriveReleasesThePort()
+    {
+        var device = new Device();
+        string pty = new FileInfo(device.Port).LinkTarget;
+        new UnityEngine.GameObject("rp-315 - 20240416");
+        var drive = new UnityEngine.GameObject("sprocket1").AddComponent<NewBehaviourScript>();
+        drive.portName = device.Port;
+        // The engine's calls at play and at stop.
+        foreach (string call in new[] { "Start", "OnDestroy" })
+        {
+            typeof(NewBehaviourScript).GetMethod(call, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(drive, null);
+        }
+        Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => new FileInfo(fd).LinkTarget == pty);
     }
 
     [Fact]
