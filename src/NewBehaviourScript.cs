@@ -154,7 +154,6 @@ public class NewBehaviourScript : MonoBehaviour
             if (!writed_)
             {
                 Write(commtext);
-                writed_ = true;
             }
         }
 
@@ -182,13 +181,14 @@ public class NewBehaviourScript : MonoBehaviour
                 // After the stop, links keep being placed around the last captured position.
                 targetPosition = transform.position;
             }
-            // Each link trails the drive by i pitches, wrapped into 0 to chain_length.
+            // Each link trails the drive by i pitches, wrapped into the loop, which starts where the
+            // first arc does.
             float dist_chain = chain_dist - (i * chain_pitch);
             if (dist_chain >= chain_length)
             {
                 dist_chain -= chain_length;
             }
-            if (dist_chain < 0)
+            while (dist_chain < r1 * (90 - theta) * 3.1416f / 180)
             {
                 dist_chain += chain_length;
             }
@@ -225,7 +225,7 @@ public class NewBehaviourScript : MonoBehaviour
                 chain[i].transform.position = chainPositon;
             }
 
-            if ((chain_dist1 <= dist_chain) && (chain_length > dist_chain))
+            if ((chain_dist1 <= dist_chain) && (chain_length + r1 * (90 - theta) * 3.1416f / 180 > dist_chain))
             {
                 chainPositon.x = targetPosition.x - (-chain_dist1 + dist_chain) / l2 * (-pos2up_x + pos1up_x) - pos2up_x;
                 chainPositon.y = targetPosition.y + (-chain_dist1 + dist_chain) / l2 * (-pos2up_y + pos1up_y) + pos2up_y;
@@ -268,10 +268,11 @@ public class NewBehaviourScript : MonoBehaviour
     }
     public void Write(string message)
     {
-        // Write failures are only logged, and writed_ is still set by the caller.
+        // Write failures are only logged; writed_ is set once the text has gone out.
         try
         {
             serialPort_.Write(message);
+            writed_ = true;
             Debug.LogWarning("write");
         }
         catch (Exception e)
