@@ -248,7 +248,6 @@ public class NewBehaviourScript : MonoBehaviour
                 chainPositon2 = chain[1].transform.position;
             }
 
-            float distance = Vector3.Distance(chainPositon2, chainPositon);
             // Each link points from its next neighbour toward itself, so it lies along the chain.
             chainRotation.z = Mathf.Atan2(chainPositon.y - chainPositon2.y, chainPositon.x - chainPositon2.x) * (180 / 3.1416f);
             chainRotation.y = 0;
@@ -257,8 +256,6 @@ public class NewBehaviourScript : MonoBehaviour
         }
 
         theta2 = 180f / 3.1416f * (chain_dist1 - chain_dist) / r2 + 90f + theta + 360f / teeth2 / 2f;
-
-        targetRotation.z = theta1;
 
         // The second sprocket turns with the chain at its own angle, theta2.
         targetRotation = sprocket2.transform.eulerAngles;

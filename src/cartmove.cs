@@ -165,7 +165,6 @@ public class cartmove : MonoBehaviour
         sdPosOrg = sd.transform.position;
         sdPos = sd.transform.position;
         sd_speed = 0.0f;
-        sd_speed = 0.0f;
         cart_position = sd.transform.position;
         rocket_org_pos = rocket.transform.position;
         nextRing = 0;
@@ -256,9 +255,8 @@ public class cartmove : MonoBehaviour
             // A re-centres roll and speed: level flight at zero speed.
             if (Input.GetKeyDown(KeyCode.A))
             {
-                float cent = 0.5f;
-                scrollbar_rot.gameObject.GetComponent<Scrollbar>().value = cent;
-                scrollbar_speed.gameObject.GetComponent<Scrollbar>().value = cent;
+                scrollbar_rot.gameObject.GetComponent<Scrollbar>().value = 0.5f;
+                scrollbar_speed.gameObject.GetComponent<Scrollbar>().value = 0.5f;
             }
 
         }
@@ -591,7 +589,6 @@ public class cartmove : MonoBehaviour
                 // Adds a 2-degree circular wobble with a 4-second period. x uses sine and z
                 // cosine, so at trial_sec 1 the offsets are about 2 and 0.
                 camAngleAdjust.x = 2.0f * (float)Math.Sin((trial_sec % 4.0) * 2.0 * 3.1416 / 4.0);
-                camAngleAdjust.z = camAngleAdjust.x;
                 camAngleAdjust.z = 2.0f * (float)Math.Cos((trial_sec % 4.0) * 2.0 * 3.1416 / 4.0);
                 sd.transform.eulerAngles = new Vector3(cameraRigAngle.x + camAngleAdjust.x, cameraRigAngle.y, cameraRigAngle.z + camAngleAdjust.z);
             }
@@ -726,10 +723,7 @@ public class cartmove : MonoBehaviour
         {
             if (ToggleSound.isOn)
             {
-                if (ToggleSound.isOn)
-                {
-                    audioSuzume.SetActive(true);
-                }
+                audioSuzume.SetActive(true);
             }
             else
             {
@@ -766,10 +760,7 @@ public class cartmove : MonoBehaviour
                 jet.SetActive(true);
                 if (ToggleSound.isOn)
                 {
-                    if (ToggleSound.isOn)
-                    {
-                         AudioSourceJet.SetActive(true);
-                    }
+                    AudioSourceJet.SetActive(true);
                 }
                 audioSuzume.SetActive(false);
 
@@ -896,9 +887,8 @@ public class cartmove : MonoBehaviour
 
         stage = 0;
         alt_current = 0.0f;
-        float tmp = 0.5f;
-        scrollbar_rot.gameObject.GetComponent<Scrollbar>().value = tmp;
-        scrollbar_speed.gameObject.GetComponent<Scrollbar>().value = tmp;
+        scrollbar_rot.gameObject.GetComponent<Scrollbar>().value = 0.5f;
+        scrollbar_speed.gameObject.GetComponent<Scrollbar>().value = 0.5f;
         // Altitude slider at 0 with alt_min 0, so the craft sits at its start height until stage 0
         // raises the floor to 6.
         scrollbar.gameObject.GetComponent<Scrollbar>().value = 0.0f;
